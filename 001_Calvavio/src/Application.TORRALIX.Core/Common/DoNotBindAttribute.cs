@@ -1,0 +1,7 @@
+using System;
+
+namespace Application.TORRALIX.Common
+{
+    [AttributeUsage(AttributeTargets.Property, AllowMultiple = false)]
+    public sealed class DoNotBindAttribute : Attribute { }
+}

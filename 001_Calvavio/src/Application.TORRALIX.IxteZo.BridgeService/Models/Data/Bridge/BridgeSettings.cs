@@ -1,0 +1,148 @@
+using System.Text.Json.Serialization;
+
+using System.Security.Cryptography.X509Certificates;
+
+using Application.TORRALIX.Bridge.Common.Data;
+using Application.TORRALIX.Bridge.Common.Models;
+using Application.TORRALIX.Bridge.Service.Data;
+using Application.TORRALIX.Common;
+
+using ReactiveUI;
+
+namespace Application.TORRALIX.Bridge.Common.Data
+{
+    public class BridgeSettings : ApplicationSettings, Web.TORRALIX.Common.Data.IWebApplicationSettings
+    {
+        private const string SETTINGS_FILE_NAME = @"service_settings.json";
+
+        private int
+            port;
+
+        private bool
+            useHttps;
+
+        private bool
+            enableWebContent;
+
+        private string
+            certificateSubject;
+
+        private AutoStartMode
+            autoStartMode;
+
+        private string
+            hostBinding;
+
+        [ReactiveUI.Fody.Helpers.Reactive]
+        public int Port
+        {
+            get => port;
+            set => this.RaiseAndSetIfChanged(ref port,
+                                             value);
+        }
+
+        [ReactiveUI.Fody.Helpers.Reactive]
+        public bool UseHttps
+        {
+            get => useHttps;
+            set => this.RaiseAndSetIfChanged(ref useHttps,
+                                             value);
+        }
+
+        [ReactiveUI.Fody.Helpers.Reactive]
+        public bool EnableWebContent
+        {
+            get => enableWebContent;
+            set => this.RaiseAndSetIfChanged(ref enableWebContent,
+                                             value);
+        }
+
+        [ReactiveUI.Fody.Helpers.Reactive]
+        public string CertificateSubject
+        {
+            get => certificateSubject;
+            set => this.RaiseAndSetIfChanged(ref certificateSubject,
+                                             value);
+        }
+
+        [ReactiveUI.Fody.Helpers.Reactive]
+        public AutoStartMode AutoStartMode
+        {
+            get => autoStartMode;
+            set => this.RaiseAndSetIfChanged(ref autoStartMode,
+                                             value);
+        }
+
+        [ReactiveUI.Fody.Helpers.Reactive]
+        public string HostBinding
+        {
+            get => hostBinding;
+            set => this.RaiseAndSetIfChanged(ref hostBinding,
+                                             value);
+        }
+
+        public bool TryGetCertificate(out X509Certificate2 certificate)
+        {
+            const StoreName store = StoreName.My;
+            const StoreLocation location = StoreLocation.LocalMachine;
+
+            using X509Store x509Store = new X509Store(store,
+                                                      location);
+            x509Store.Open(OpenFlags.OpenExistingOnly);
+
+            IEnumerable<X509Certificate2> matching = x509Store.Certificates
+                                                               .Where(x => x.Extensions
+                                                                             .Where(ax => ax is X509EnhancedKeyUsageExtension)
+                                                                             .Select(by => (X509EnhancedKeyUsageExtension)by)
+                                                                             .Any(y =>
+                                                                                  {
+                                                                                      foreach (var oid_enum in y.EnhancedKeyUsages)
+                                                                                      {
+                                                                                          var current = oid_enum.Value == "1.3.6.1.5.5.7.3.1";
+
+                                                                                          if (current)
+                                                                                          {
+                                                                                              return true;
+                                                                                          }
+                                                                                      }
+
+                                                                                      return false;
+                                                                                  }));
+
+            certificate = matching.Where(x => x.Subject.ToLowerInvariant() == CertificateSubject?.ToLowerInvariant()?.Trim())
+                                  .FirstOrDefault();
+
+            x509Store.Close();
+
+            return certificate is not null;
+        }
+
+        public override string GetSettingsFileName()
+        {
+            return SETTINGS_FILE_NAME;
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+        }
+        public HostModel HostModel { get; set; }
+        public BridgeModel LocalModel { get; set; }
+        public ConnectionModel JoinModel { get; set; }
+
+        private void OnHostModelChanged(HostModel model)
+        {
+            this.RaisePropertyChanged(nameof(HostModel));
+        }
+
+        private void OnLocalModelChanged(BridgeModel model)
+        {
+            this.RaisePropertyChanged(nameof(LocalModel));
+        }
+
+        private void OnJoinModelChanged(ConnectionModel model)
+        {
+            this.RaisePropertyChanged(nameof(JoinModel));
+        }
+    }
+}

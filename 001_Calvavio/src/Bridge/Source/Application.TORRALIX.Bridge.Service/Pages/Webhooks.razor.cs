@@ -1,0 +1,30 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.JSInterop;
+using Web.TORRALIX.Common.Data;
+using Web.TORRALIX.Common.Services;
+
+namespace Application.TORRALIX.Bridge.Service.Pages;
+
+[ Route( "/webhooks" ) ]
+public partial class Webhooks : IDisposable
+{
+  [ Inject ]
+  private IWebhookService WebhookService { get; set; }
+
+  [ Inject ]
+  private IJSRuntime iJSRuntime { get; set; }
+
+  public void DeleteWebhook( Webhook webhook )
+  {
+    if ( webhook != null )
+    {
+      WebhookService.Unsubscribe( webhook );
+      StateHasChanged();
+    }
+  }
+
+  public void Dispose()
+  {
+    iJSRuntime.InvokeVoidAsync( "onleavepage" );
+  }
+}

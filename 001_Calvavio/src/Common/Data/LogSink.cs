@@ -1,0 +1,71 @@
+using Application.TORRALIX.Common;
+using Microsoft.Extensions.Logging;
+using System.Collections.Concurrent;
+using System.Collections.Specialized;
+using System.Windows;
+using System.Windows.Threading;
+
+namespace Application.TORRALIX.Bridge.Common.Data;
+
+public sealed class LogSink : ILogger
+{
+    public static LogSink _Instance { get => lazy.Value; }
+
+    private static readonly Lazy<LogSink> lazy = new(() => new LogSink());
+
+    private static readonly ConcurrentDictionary<string, object?> _facilities = new();
+
+    public readonly ObservableProperty<LogEntry> LogEntries;
+
+    public static IReadOnlyList<string> _Facilities => _facilities.Keys.ToList();
+
+    private LogSink()
+    {
+        LogEntries = new ObservableProperty<LogEntry>();
+    }
+
+    /// <summary> Does Nothing. </summary>
+    public IDisposable? BeginScope<TState>(TState state)
+    {
+        return null;
+    }
+
+    public bool IsEnabled(LogLevel logLevel)
+    {
+        return true;
+    }
+
+    public void LogRange(List<LogEntry> entries)
+    {
+        entries.ForEach(LogEntries.Notify);
+    }
+
+    public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception? exception, Func<TState, Exception?, string>? formatter)
+    {
+        if (!string.IsNullOrEmpty(eventId.Name))
+            _facilities.TryAdd(eventId.Name, null);
+
+        var entry = new LogEntry(state?.ToString(), eventId, logLevel, exception);
+        LogEntries.Notify(entry);
+    }
+}
+
+public sealed class ObservableConcurrentQueue<T> : ConcurrentQueue<T>, INotifyCollectionChanged
+{
+    public event NotifyCollectionChangedEventHandler? CollectionChanged;
+
+    public void EnqueueAndNotify(T item)
+    {
+        Enqueue(item);
+        var args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, Count - 1);
+
+        if (System.Windows.Application.Current?.Dispatcher is Dispatcher dispatcher)
+        {
+            dispatcher.Invoke(() => CollectionChanged?.Invoke(this, args), DispatcherPriority.ApplicationIdle);
+        }
+        else
+        {
+            CollectionChanged?.Invoke(this, args);
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.Extensions.DependencyInjection;
+using Web.TORRALIX.Common.Data;
+using Web.TORRALIX.Common.Extensions;
+using Web.TORRALIX.Common.Identity;
+using Web.TORRALIX.Common.Logging;
+using Web.TORRALIX.Common.Services;
+using Web.TORRALIX.Common.Services.Implementation;
+
+namespace Web.TORRALIX.Common;
+
+public static class TORRALIXCommonServices
+{
+	public static void Init(IWebApplicationSettings settings, WebApplicationBuilder applicationBuilder)
+	{
+		applicationBuilder.Services.AddSingleton(LogSink._Instance);
+		applicationBuilder.Logging.AddProvider(new LogSinkProvider());
+		applicationBuilder.Services.AddSingleton<IAPIService, APIService>();
+		applicationBuilder.Services.AddSingleton<IWebhookService, WebhookService>();
+		applicationBuilder.Services.AddSingleton<IWebSocketService, WebSocketService>();
+		applicationBuilder.Services.AddSingleton<ILocalDatabaseService, LocalDatabaseService>();
+		applicationBuilder.Services.AddSingleton<ITokenValidationService, TokenValidationService>();
+		
+		if (settings.UseHttps)
+		{
+			IdentityBuilder identityBuilder = applicationBuilder.Services.AddIdentity<User, Role>();
+			identityBuilder.AddRoleStore<RoleStore<Role>>().AddUserStore<UserStore<User, Role>>().AddUserManager<UserManager<User>>().AddRoleManager<RoleManager<Role>>().AddDefaultTokenProviders();
+			applicationBuilder.Services.AddAuthorization(delegate (AuthorizationOptions config) {
+				config.AddPolicy("user_policy", delegate (AuthorizationPolicyBuilder policy) {
+					policy.AddRequirements(new IAuthorizationRequirement[1] { new HasRoleRequirement("user") });
+				});
+				config.AddPolicy("user_policy", delegate (AuthorizationPolicyBuilder policy) {
+					policy.AddRequirements(new IAuthorizationRequirement[1] { new HasRoleRequirement("admin") });
+				});
+			});
+			applicationBuilder.Services.AddTransient<IAuthorizationHandler, HasRoleHandler>();
+			applicationBuilder.Services.AddSingleton<IAuthorizationPolicyProvider, AuthorizationPolicyProvider>();
+		}
+	}
+}
