@@ -2,8 +2,6 @@ using Application.TORRALIX.Common;
 using Microsoft.Extensions.Logging;
 using System.Collections.Concurrent;
 using System.Collections.Specialized;
-using System.Windows;
-using System.Windows.Threading;
 
 namespace Application.TORRALIX.Bridge.Common.Data;
 
@@ -47,25 +45,5 @@ public sealed class LogSink : ILogger
 
         var entry = new LogEntry(state?.ToString(), eventId, logLevel, exception);
         LogEntries.Notify(entry);
-    }
-}
-
-public sealed class ObservableConcurrentQueue<T> : ConcurrentQueue<T>, INotifyCollectionChanged
-{
-    public event NotifyCollectionChangedEventHandler? CollectionChanged;
-
-    public void EnqueueAndNotify(T item)
-    {
-        Enqueue(item);
-        var args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, Count - 1);
-
-        if (System.Windows.Application.Current?.Dispatcher is Dispatcher dispatcher)
-        {
-            dispatcher.Invoke(() => CollectionChanged?.Invoke(this, args), DispatcherPriority.ApplicationIdle);
-        }
-        else
-        {
-            CollectionChanged?.Invoke(this, args);
-        }
     }
 }

@@ -54,9 +54,9 @@ namespace Application.TORRALIX.Common
 
                 if (string.IsNullOrEmpty(handlerAttribute) && takesNoParams)
                 {
-                    var rxCommand = ReactiveCommand.Create(_voidAction);
-                    Disposables.Add(rxCommand);
-                    pi.SetValue(this, rxCommand);
+                    var voidCommand = ReactiveCommand.Create(_voidAction);
+                    Disposables.Add(voidCommand);
+                    pi.SetValue(this, voidCommand);
                     continue;
                 }
 

@@ -1,0 +1,7 @@
+namespace Application.TORRALIX.Common.ValueConverters
+{
+    public interface IValueConverter
+    {
+        object Convert(object value);
+    }
+}
