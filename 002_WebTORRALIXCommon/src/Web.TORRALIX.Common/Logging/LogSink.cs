@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using Microsoft.Extensions.Logging;
+using Application.TORRALIX.Common;
 using Web.TORRALIX.Common.Data;
 
 namespace Web.TORRALIX.Common.Logging;
