@@ -75,7 +75,7 @@ namespace Application.TORRALIX.Common
             var toDataDefinitions = tType.GetInterfaces().Where(x => x == typeof(IDataDefinition) || x.GetInterfaces().Contains(typeof(IDataDefinition)));
             var fromDataDefinitions = fromType.GetInterfaces().Where(x => x == typeof(IDataDefinition) || x.GetInterfaces().Contains(typeof(IDataDefinition)));
 
-            var validDataDefinition = toDataDefinitions.Any(x => fromDataDefinitions.Contains(x));
+            var validDataDefinition = toDataDefinitions.Any(x => x != typeof(IDataDefinition) && fromDataDefinitions.Contains(x));
 
             if (!validDataDefinition)
             {

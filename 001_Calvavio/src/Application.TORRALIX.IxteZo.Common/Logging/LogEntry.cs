@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Logging;
 
 using Application.TORRALIX.Bridge.Common.Logging;
+using Web.TORRALIX.Common.Logging;
 
 namespace Application.TORRALIX.Bridge.Common.Logging;
 

@@ -1,3 +1,4 @@
+using Application.TORRALIX.Bridge.Common.Logging;
 using Application.TORRALIX.Common;
 using Microsoft.Extensions.Logging;
 using System.Collections.Concurrent;

@@ -1,3 +1,4 @@
+using System.Reactive.Linq;
 using System.Text.Json.Serialization;
 
 using System.Security.Cryptography.X509Certificates;
@@ -32,6 +33,17 @@ namespace Application.TORRALIX.Bridge.Common.Data
 
         private string
             hostBinding;
+
+        public BridgeSettings()
+        {
+            HostModel = new HostModel();
+            LocalModel = new BridgeModel();
+            JoinModel = new ConnectionModel();
+
+            this.WhenAnyValue(x => x.HostModel).Select(x => x.Changed).Switch().Subscribe(_ => OnHostModelChanged(HostModel)).AddToDisposables(this);
+            this.WhenAnyValue(x => x.LocalModel).Select(x => x.Changed).Switch().Subscribe(_ => OnLocalModelChanged(LocalModel)).AddToDisposables(this);
+            this.WhenAnyValue(x => x.JoinModel).Select(x => x.Changed).Switch().Subscribe(_ => OnJoinModelChanged(JoinModel)).AddToDisposables(this);
+        }
 
         [ReactiveUI.Fody.Helpers.Reactive]
         public int Port
@@ -126,8 +138,11 @@ namespace Application.TORRALIX.Bridge.Common.Data
         {
             base.Dispose();
         }
+        [ReactiveUI.Fody.Helpers.Reactive]
         public HostModel HostModel { get; set; }
+        [ReactiveUI.Fody.Helpers.Reactive]
         public BridgeModel LocalModel { get; set; }
+        [ReactiveUI.Fody.Helpers.Reactive]
         public ConnectionModel JoinModel { get; set; }
 
         private void OnHostModelChanged(HostModel model)
