@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Linq;
+using Application.TORRALIX.Bridge.Common.Data;
 using Application.TORRALIX.Bridge.Common.Models;
 using Application.TORRALIX.Bridge.Common.Services;
 using Web.TORRALIX.Common.API;
@@ -14,6 +15,11 @@ namespace Application.TORRALIX.Bridge.Service.Api.Join
 	public sealed class JoinHXSelectedGPU : BaseEndpoint<ConnectionModel>
 	{
 		private readonly ProxyHXTestService m_proxyHXTestService;
+
+		public JoinHXSelectedGPU(ProxyHXTestService proxyHXTestService, BridgeSettings subject) : base(subject.JoinModel, x => nameof(x.SelectedGPU))
+		{
+			m_proxyHXTestService = proxyHXTestService;
+		}
 
 		[DisplayName("HX GPU")]
 		[Parameter("value", false, "Auto", "The name of the GPU. Use 'Auto' to automatically select a GPU.")]

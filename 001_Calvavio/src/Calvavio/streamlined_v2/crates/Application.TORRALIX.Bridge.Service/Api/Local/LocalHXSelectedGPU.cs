@@ -3,6 +3,7 @@ using System.Linq;
 using Web.TORRALIX.Common.API;
 using Web.TORRALIX.Common.Data;
 using ReactiveUI;
+using Application.TORRALIX.Bridge.Common.Data;
 using Application.TORRALIX.Bridge.Common.Models;
 using Application.TORRALIX.Bridge.Common.Services;
 
@@ -15,6 +16,11 @@ namespace Application.TORRALIX.Bridge.Service.Api.Local
 	public sealed class LocalHXSelectedGPU : BaseEndpoint<BridgeModel>
 	{
 		private readonly ProxyHXTestService m_proxyHXTestService;
+
+		public LocalHXSelectedGPU(ProxyHXTestService proxyHXTestService, BridgeSettings subject) : base(subject.LocalModel, x => nameof(x.SelectedGPU))
+		{
+			m_proxyHXTestService = proxyHXTestService;
+		}
 
 		[DisplayName("HX GPU")]
 		[Parameter("value", false, "Auto", "The name of the GPU. Use 'Auto' to automatically select a GPU.")]

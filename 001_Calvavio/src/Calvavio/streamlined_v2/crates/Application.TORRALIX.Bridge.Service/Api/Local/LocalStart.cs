@@ -16,6 +16,11 @@ namespace Application.TORRALIX.Bridge.Service.Api.Local
 	{
 		private readonly RuntimeInformationService m_runtimeInformationService;
 
+		public LocalStart(RuntimeInformationService runtimeInformationService, LocalViewModel subject) : base(subject, x => nameof(x.IsRunning))
+		{
+			m_runtimeInformationService = runtimeInformationService;
+		}
+
 		protected override void Invoke(ServiceResponse serviceResponse)
 		{
 			if (m_runtimeInformationService.IsRunning && m_runtimeInformationService.RuntimeMode != RuntimeMode.Local)
