@@ -1,7 +1,10 @@
 #pragma warning disable IDE1006 // Naming Styles
 using Application.TORRALIX.Bridge.Common.Data;
+using Application.TORRALIX.Bridge.Common.Services;
+using Application.TORRALIX.Bridge.Common.ViewModels;
 using Application.TORRALIX.Bridge.Service.Api;
 using Application.TORRALIX.Bridge.Service.Services;
+using Application.TORRALIX.Bridge.Service.ViewModels;
 using Application.TORRALIX.Common;
 using LiteDB;
 using Microsoft.AspNetCore.Builder;
@@ -20,6 +23,7 @@ using System.ServiceProcess;
 using Web.TORRALIX.Common;
 using Web.TORRALIX.Common.API;
 using Web.TORRALIX.Common.Data;
+using Web.TORRALIX.Common.Extensions;
 using Web.TORRALIX.Common.Services;
 
 namespace Application.TORRALIX.Bridge.Service
@@ -90,16 +94,26 @@ public class Program
         builder.Services.AddSingleton(LogSink._Instance);
 
         builder.Logging.AddProvider(new LogSinkProvider());
+        if (OperatingSystem.IsWindows())
+        {
         builder.Logging.AddEventLog(by =>
         {
             by.SourceName = "TORRALIX Bridge Service";
             by.Filter = (_, level) => level == LogLevel.Error || level == LogLevel.Critical || level == LogLevel.Warning;
         });
+        }
 
         builder.Services.AddSingleton<SettingsService>();
         builder.Services.AddSingleton<RuntimeInformationService>();
 
         builder.Services.AddSingleton<IWebApplicationSettings>(_ => config);
+        builder.Services.AddSingleton(config);
+        builder.Services.AddSingleton<HostViewModel>();
+        builder.Services.AddSingleton<ConnectionViewModel>();
+        builder.Services.AddSingleton<LocalViewModel>();
+        builder.Services.AddSingleton<ProxyHXTestService>();
+        builder.Services.AddSingleton<DiscoveryService>();
+        builder.Services.AddSingleton<LoggingViewModel>();
 
         if (_ENABLE_WEB_CONTENT)
         {
@@ -162,6 +176,7 @@ public class Program
             {
                 WebApp.UseAuthentication();
                 WebApp.UseAuthorization();
+                WebApp.MapLoginInternal();
             }
 
             WebApp.MapBlazorHub();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Application.TORRALIX.Bridge.Common.Data;
+using Application.TORRALIX.Bridge.Common.Logging;
 using Application.TORRALIX.Bridge.Service.ViewModels;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

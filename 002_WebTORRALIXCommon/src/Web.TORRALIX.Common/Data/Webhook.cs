@@ -1,6 +1,6 @@
 using System.Net;
-using System.Net.Http.Json;
 using System.Reflection;
+using System.Text;
 using LiteDB;
 using Microsoft.Extensions.Logging;
 using Web.TORRALIX.Common.API;
@@ -78,7 +78,8 @@ public sealed class Webhook : IDisposable
 		object? value = m_endpoint.HideValue ? "Value changed." : m_endpoint.DynamicValue.GetCurrentValue();
 		try
 		{
-			using HttpResponseMessage response = await _httpClient.PostAsJsonAsync(Callback, new ChangeValueBody(Path, value));
+			using StringContent content = new(System.Text.Json.JsonSerializer.Serialize(new ChangeValueBody(Path, value)), Encoding.UTF8, "application/json");
+			using HttpResponseMessage response = await _httpClient.PostAsync(Callback, content);
 			response.EnsureSuccessStatusCode();
 		}
 		catch (Exception e)

@@ -96,7 +96,7 @@ namespace Application.TORRALIX.Bridge.Common.Data
         public bool TryGetCertificate(out X509Certificate2 certificate)
         {
             const StoreName store = StoreName.My;
-            const StoreLocation location = StoreLocation.LocalMachine;
+            StoreLocation location = OperatingSystem.IsWindows() ? StoreLocation.LocalMachine : StoreLocation.CurrentUser;
 
             using X509Store x509Store = new X509Store(store,
                                                       location);
