@@ -1,8 +1,7 @@
 using System.Net;
 using System.Net.WebSockets;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Text.Json.Nodes;
 
 namespace TORRALIX.Bridge.Service.Tests;
@@ -132,33 +131,22 @@ public class ServiceTests
     [Fact]
     public async Task Https_KeysFromTheCommandLineGuardTheApi()
     {
-        var subject = $"CN=torralix-test-{Guid.NewGuid():N}";
-        using var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
-        store.Open(OpenFlags.ReadWrite);
-        using var certificate = CreateServerCertificate(subject);
-        store.Add(certificate);
-        await using var service = new RunningService(certificateSubject: subject);
-        try
-        {
-            var created = await service.RunCommandAsync("newkey", "test key\n1\n");
-            var id = created.Split('\n').Single(x => x.Contains("ID: "))[(created.Split('\n').Single(x => x.Contains("ID: ")).IndexOf("ID: ") + 4)..].Trim();
-            var key = created.Split('\n').Single(x => x.StartsWith("Token: "))["Token: ".Length..].Trim();
-            Assert.Contains($"ID: {id}; Memo: test key;", await service.RunCommandAsync("listkeys"));
+        using var certificate = new TestCertificate();
+        await using var service = new RunningService(certificateSubject: certificate.Subject);
+        var created = await service.RunCommandAsync("newkey", "test key\n1\n");
+        var id = Regex.Match(created, "ID: (\\w+)").Groups[1].Value;
+        var key = Regex.Match(created, "Token: (\\S+)").Groups[1].Value;
+        Assert.Contains($"ID: {id}; Memo: test key;", await service.RunCommandAsync("listkeys"));
 
-            await service.StartAsync();
-            Assert.Equal(HttpStatusCode.Forbidden, (await service.Client.GetAsync("api/host/port")).StatusCode);
-            service.Client.DefaultRequestHeaders.Add("x-api-key", key);
-            Assert.Equal(HttpStatusCode.OK, (await service.Client.GetAsync("api/host/port")).StatusCode);
-            await service.StopAsync();
+        await service.StartAsync();
+        Assert.Equal(HttpStatusCode.Forbidden, (await service.Client.GetAsync("api/host/port")).StatusCode);
+        service.Client.DefaultRequestHeaders.Add("x-api-key", key);
+        Assert.Equal(HttpStatusCode.OK, (await service.Client.GetAsync("api/host/port")).StatusCode);
+        await service.StopAsync();
 
-            await service.RunCommandAsync("removekey", id + "\n");
-            Assert.DoesNotContain(id, await service.RunCommandAsync("listkeys"));
-            Assert.Contains($"No key with ID: {id} exists.", await service.RunCommandAsync("removekey", id + "\n"));
-        }
-        finally
-        {
-            store.Remove(certificate);
-        }
+        await service.RunCommandAsync("removekey", id + "\n");
+        Assert.DoesNotContain(id, await service.RunCommandAsync("listkeys"));
+        Assert.Contains($"No key with ID: {id} exists.", await service.RunCommandAsync("removekey", id + "\n"));
     }
 
     [Fact]
@@ -182,14 +170,5 @@ public class ServiceTests
             if (message is JsonObject && match(message))
                 return message;
         }
-    }
-
-    private static X509Certificate2 CreateServerCertificate(string subject)
-    {
-        using var key = RSA.Create(2048);
-        var request = new CertificateRequest(subject, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-        request.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension([new Oid("1.3.6.1.5.5.7.3.1")], false));
-        using var certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
-        return X509CertificateLoader.LoadPkcs12(certificate.Export(X509ContentType.Pfx), null, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
     }
 }

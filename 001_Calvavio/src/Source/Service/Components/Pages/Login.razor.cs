@@ -89,6 +89,7 @@ public class Login : ComponentBase
             form.AddComponentParameter(2, "AllowResetPassword", false);
             form.CloseComponent();
         }));
+        builder.AddComponentParameter(5, "Method", "post");
         builder.CloseComponent();
     }
 
