@@ -20,6 +20,14 @@ public class WebCommonTests
         public bool UseHttps => true;
     }
 
+    /// <summary>The web application with the services that Web.TORRALIX.Common registers in HTTPS mode, identity among them.</summary>
+    internal static WebApplication BuildIdentity()
+    {
+        var builder = WebApplication.CreateBuilder();
+        TORRALIXCommonServices.Init(new HttpsSettings(), builder);
+        return builder.Build();
+    }
+
     [Fact]
     public void TokenValidationService_ValidatesOnlyLiveKeys()
     {
@@ -50,9 +58,7 @@ public class WebCommonTests
     [Fact]
     public async Task UserStore_CreatesUsersWithPasswordsAndRoles()
     {
-        var builder = WebApplication.CreateBuilder();
-        TORRALIXCommonServices.Init(new HttpsSettings(), builder);
-        await using var app = builder.Build();
+        await using var app = BuildIdentity();
         using var scope = app.Services.CreateScope();
         var users = scope.ServiceProvider.GetRequiredService<UserManager<User>>();
         var roles = scope.ServiceProvider.GetRequiredService<RoleManager<Role>>();

@@ -1,15 +1,12 @@
 using Application.TORRALIX.Bridge.Service.Pages;
 using Application.TORRALIX.Bridge.Service.ViewModels;
 using Bunit;
-using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Radzen;
 using Radzen.Blazor;
-using Web.TORRALIX.Common;
 using Web.TORRALIX.Common.API;
-using Web.TORRALIX.Common.Data;
 using Web.TORRALIX.Common.Identity;
 using Web.TORRALIX.Common.Services;
 using Web.TORRALIX.Common.Services.Implementation;
@@ -20,11 +17,6 @@ namespace TORRALIX.Bridge.Service.Tests;
 /// <summary>The screens of the web UI.</summary>
 public class WebUiTests
 {
-    private sealed class HttpsSettings : IWebApplicationSettings
-    {
-        public bool UseHttps => true;
-    }
-
     [Fact]
     public async Task IndexPage_PrerendersTheSidebarAndACardForEachEndpoint()
     {
@@ -105,7 +97,7 @@ public class WebUiTests
         await RemoveAdminAsync();
         try
         {
-            await using (var identity = BuildIdentity())
+            await using (var identity = WebCommonTests.BuildIdentity())
             {
                 using var scope = identity.Services.CreateScope();
                 using var context = new BunitContext();
@@ -145,17 +137,10 @@ public class WebUiTests
         login.FindAll("button").Single(x => x.TextContent.Contains("Submit")).Click();
     }
 
-    private static WebApplication BuildIdentity()
-    {
-        var builder = WebApplication.CreateBuilder();
-        TORRALIXCommonServices.Init(new HttpsSettings(), builder);
-        return builder.Build();
-    }
-
     /// <summary>The Login page's admin, kept in the service's database on this machine.</summary>
     private static async Task RemoveAdminAsync()
     {
-        await using var identity = BuildIdentity();
+        await using var identity = WebCommonTests.BuildIdentity();
         using var scope = identity.Services.CreateScope();
         var users = scope.ServiceProvider.GetRequiredService<UserManager<User>>();
         var roles = scope.ServiceProvider.GetRequiredService<RoleManager<Role>>();
