@@ -2,6 +2,7 @@ using System.Diagnostics;
 
 using Application.TORRALIX.Bridge.Common.Data;
 using Application.TORRALIX.Bridge.Common.Models;
+using Application.TORRALIX.Common;
 
 using Microsoft.Extensions.Logging;
 
@@ -31,8 +32,7 @@ public sealed class ProxyHXTestService
     {
         try
         {
-            var fileName = Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? PROCESS_NAME + ".exe" : PROCESS_NAME);
-            using var process = Process.Start(new ProcessStartInfo(fileName) { RedirectStandardOutput = true, UseShellExecute = false, CreateNoWindow = true })!;
+            using var process = Process.Start(new ProcessStartInfo(ProcessHost.GetProgramPath(PROCESS_NAME)) { RedirectStandardOutput = true, UseShellExecute = false, CreateNoWindow = true })!;
             var gpus = process.StandardOutput.ReadToEnd().Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToList();
             process.WaitForExit();
 
