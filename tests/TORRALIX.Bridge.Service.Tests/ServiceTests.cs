@@ -36,7 +36,7 @@ public class ServiceTests
         Assert.Equal("Bridge service is already running in Join mode.", (await service.PostAsync("local/start")).Error);
 
         Assert.Equal(("Join stopped.", null), Text(await service.PostAsync("join/stop")));
-        Assert.Equal("Join stopped.", (string?)await service.GetAsync("join/status_message"));
+        await BridgeRuntimeTests.Until(() => (string?)service.GetAsync("join/status_message").Result == "Join stopped.", "join stopped");
         Assert.Equal("Join is not running or failed to stop.", (await service.PostAsync("join/stop")).Error);
     }
 
