@@ -1,6 +1,8 @@
+using Application.TORRALIX.Bridge.Common.Logging;
 using Application.TORRALIX.Bridge.Service.Pages;
 using Application.TORRALIX.Bridge.Service.ViewModels;
 using Bunit;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -88,6 +90,14 @@ public class WebUiTests
         Assert.DoesNotContain("an information", log.Markup);
         log.FindAll("button").Single(x => x.TextContent.Contains("Clear console")).Click();
         log.WaitForAssertion(() => Assert.Empty(log.FindAll(".rz-alert")));
+
+        // Set again, the page still adds each entry once, shown at the time it was logged.
+        log.Render(ParameterView.Empty);
+        var loggedAt = new DateTime(2026, 1, 2, 3, 4, 5);
+        lock (viewModel.LogEntries)
+            viewModel.LogEntries.Add(new LogEntry("an old warning", default, LogLevel.Warning, null) { Timestamp = loggedAt });
+        log.WaitForAssertion(() => Assert.Single(log.FindAll(".rz-alert")));
+        Assert.Equal(loggedAt.ToString(), log.Find(".rz-alert span").TextContent);
     }
 
     [Fact]

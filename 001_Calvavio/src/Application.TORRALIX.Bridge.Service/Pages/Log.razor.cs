@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Threading.Tasks;
 using Application.TORRALIX.Bridge.Common.Data;
@@ -17,9 +18,11 @@ using ComponentBase = Microsoft.AspNetCore.Components.ComponentBase;
 namespace Application.TORRALIX.Bridge.Service.Pages;
 
 [Route("/log")]
-public class Log : ComponentBase
+public class Log : ComponentBase, IDisposable
 {
                         private readonly List<LogEntry> m_messages = new List<LogEntry>();
+
+                        private NotifyCollectionChangedEventHandler m_logEntriesChanged;
 
                         [Inject]
                         private LoggingViewModel ViewModel { get; set; }
@@ -106,7 +109,7 @@ public class Log : ComponentBase
                                 {
                                     alert.OpenElement(41, "span");
                                     alert.AddAttribute(42, "Style", "opacity: 0.6;");
-                                    alert.AddContent(43, (object)DateTime.UtcNow);
+                                    alert.AddContent(43, (object)message.Timestamp);
                                     alert.CloseElement();
                                     alert.AddContent(44, " ");
                                     alert.AddContent(45, message.ToString());
@@ -125,7 +128,8 @@ public class Log : ComponentBase
 
                         protected override void OnParametersSet()
                         {
-                            ViewModel.LogEntries.CollectionChanged += (s, e) =>
+                            ViewModel.LogEntries.CollectionChanged -= m_logEntriesChanged;
+                            m_logEntriesChanged = (s, e) =>
                             {
                                 if (e.NewItems != null)
                                 {
@@ -139,8 +143,14 @@ public class Log : ComponentBase
                                     InvokeAsync(StateHasChanged);
                                 }
                             };
+                            ViewModel.LogEntries.CollectionChanged += m_logEntriesChanged;
 
                             base.OnParametersSet();
+                        }
+
+                        public void Dispose()
+                        {
+                            ViewModel.LogEntries.CollectionChanged -= m_logEntriesChanged;
                         }
 
                         private void OnClearClick()
