@@ -1,11 +1,17 @@
+using System.Runtime.CompilerServices;
+using Application.TORRALIX.Bridge.Common.Data;
 using Application.TORRALIX.Bridge.Common.Logging;
+using Application.TORRALIX.Bridge.Common.Services;
+using Application.TORRALIX.Bridge.Common.ViewModels;
 using Application.TORRALIX.Bridge.Service.Pages;
+using Application.TORRALIX.Bridge.Service.Services;
 using Application.TORRALIX.Bridge.Service.ViewModels;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
 using Radzen;
 using Radzen.Blazor;
 using Web.TORRALIX.Common.API;
@@ -98,6 +104,36 @@ public class WebUiTests
             viewModel.LogEntries.Add(new LogEntry("an old warning", default, LogLevel.Warning, null) { Timestamp = loggedAt });
         log.WaitForAssertion(() => Assert.Single(log.FindAll(".rz-alert")));
         Assert.Equal(loggedAt.ToString(), log.Find(".rz-alert span").TextContent);
+    }
+
+    [Fact]
+    public void MainLayout_ShowsTheRuntimeInformationAndLetsGoOfItWhenClosed()
+    {
+        var settings = new BridgeSettings();
+        using var host = new HostViewModel(settings, NullLogger<HostViewModel>.Instance);
+        using var join = new ConnectionViewModel(settings, NullLogger<ConnectionViewModel>.Instance);
+        using var local = new LocalViewModel(settings, NullLogger<LocalViewModel>.Instance);
+        using var runtime = new RuntimeInformationService(host, join, local);
+
+        var layout = RenderAndClose(runtime);
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+
+        Assert.False(layout.IsAlive);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static WeakReference RenderAndClose(RuntimeInformationService runtime)
+    {
+        using var context = new BunitContext();
+        context.JSInterop.Mode = JSRuntimeMode.Loose;
+        context.Services.AddRadzenComponents();
+        context.Services.AddSingleton(runtime);
+        context.Services.AddSingleton(new DiscoveryService(NullLogger<DiscoveryService>.Instance));
+        var layout = context.Render<MainLayout>();
+        Assert.Contains("<b>Runtime Mode:</b> None", layout.Markup);
+        return new WeakReference(layout.Instance);
     }
 
     [Fact]

@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using Radzen.Blazor;
+using System.ComponentModel;
 using System.Reflection;
 
 namespace Application.TORRALIX.Bridge.Service.Pages;
@@ -12,7 +13,7 @@ namespace Application.TORRALIX.Bridge.Service.Pages;
 /// <summary>
 /// Main layout for the Blazor UI
 /// </summary>
-public class MainLayout : BaseInteractionPage
+public class MainLayout : BaseInteractionPage, IDisposable
 {
 	[Inject]
 	RuntimeInformationService RuntimeInformationService { get; set; }
@@ -33,6 +34,8 @@ public class MainLayout : BaseInteractionPage
 
 	bool m_firstRun = true;
 
+	PropertyChangedEventHandler m_runtimeInformationChanged;
+
 	/// <summary>
 	/// Default Constructor
 	/// </summary>
@@ -47,10 +50,16 @@ public class MainLayout : BaseInteractionPage
 		{
 			m_firstRun = false;
 
-			RuntimeInformationService.PropertyChanged += async (s, e) => await InvokeAsync(StateHasChanged);
+			m_runtimeInformationChanged = async (s, e) => await InvokeAsync(StateHasChanged);
+			RuntimeInformationService.PropertyChanged += m_runtimeInformationChanged;
 		}
 
 		base.OnParametersSet();
+	}
+
+	public void Dispose()
+	{
+		RuntimeInformationService.PropertyChanged -= m_runtimeInformationChanged;
 	}
 
 	private void PageLinkClicked(string path)
