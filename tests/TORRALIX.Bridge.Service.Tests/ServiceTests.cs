@@ -54,6 +54,7 @@ public class ServiceTests
         Assert.Equal(("Local started.", null), Text(await service.PostAsync("local/start")));
         await BridgeRuntimeTests.Until(() => ((string?)service.GetAsync("local/status_message").Result)?.Contains("groups studio -> public,office") == true, "local status");
         Assert.Equal(("Local stopped.", null), Text(await service.PostAsync("local/stop")));
+        await BridgeRuntimeTests.Until(() => (string?)service.GetAsync("local/status_message").Result == "Local stopped.", "local stopped");
     }
 
     [Fact]
