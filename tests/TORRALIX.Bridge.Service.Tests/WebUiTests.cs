@@ -107,7 +107,7 @@ public class WebUiTests
     }
 
     [Fact]
-    public void MainLayout_ShowsTheRuntimeInformationAndLetsGoOfItWhenClosed()
+    public async Task MainLayout_ShowsTheRuntimeInformationAndLetsGoOfItWhenClosed()
     {
         var settings = new BridgeSettings();
         using var host = new HostViewModel(settings, NullLogger<HostViewModel>.Instance);
@@ -116,11 +116,15 @@ public class WebUiTests
         using var runtime = new RuntimeInformationService(host, join, local);
 
         var layout = RenderAndClose(runtime);
-        GC.Collect();
-        GC.WaitForPendingFinalizers();
-        GC.Collect();
 
-        Assert.False(layout.IsAlive);
+        // The test's service provider may still compile its resolvers on the thread pool, holding the layout a moment.
+        await BridgeRuntimeTests.Until(() =>
+        {
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+            return !layout.IsAlive;
+        }, "the closed layout is released");
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
