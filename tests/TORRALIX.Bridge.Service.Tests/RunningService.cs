@@ -146,6 +146,6 @@ internal sealed class RunningService : IAsyncDisposable
         var root = testOutput;
         while (!File.Exists(Path.Combine(root.FullName, "TORRALIX.Bridge.Service.slnx")))
             root = root.Parent!;
-        return Path.Combine(root.FullName, "001_Calvavio", "src", "bin", testOutput.Parent!.Name, testOutput.Name);
+        return Path.Combine(root.FullName, "TORRALIX.Bridge.Service", "bin", testOutput.Parent!.Name, testOutput.Name);
     }
 }
