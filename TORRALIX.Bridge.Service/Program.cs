@@ -85,9 +85,9 @@ public class Program
             });
         });
 
-        builder.Services.AddWindowsService(@as =>
+        builder.Services.AddWindowsService(options =>
         {
-            @as.ServiceName = "TORRALIX Bridge Service";
+            options.ServiceName = "TORRALIX Bridge Service";
         });
 
         builder.Services.AddHostedService<Services.WindowsBackgroundService>();
@@ -96,10 +96,10 @@ public class Program
         builder.Logging.AddProvider(new LogSinkProvider());
         if (OperatingSystem.IsWindows())
         {
-        builder.Logging.AddEventLog(by =>
+        builder.Logging.AddEventLog(settings =>
         {
-            by.SourceName = "TORRALIX Bridge Service";
-            by.Filter = (_, level) => level == LogLevel.Error || level == LogLevel.Critical || level == LogLevel.Warning;
+            settings.SourceName = "TORRALIX Bridge Service";
+            settings.Filter = (_, level) => level == LogLevel.Error || level == LogLevel.Critical || level == LogLevel.Warning;
         });
         }
 

@@ -70,23 +70,23 @@ namespace Application.TORRALIX.Common
             where T : IDataDefinition
             where Q : IDataDefinition
         {
-            var tType = to.GetType();
+            var toType = to.GetType();
             var fromType = from.GetType();
-            var toDataDefinitions = tType.GetInterfaces().Where(x => x == typeof(IDataDefinition) || x.GetInterfaces().Contains(typeof(IDataDefinition)));
+            var toDataDefinitions = toType.GetInterfaces().Where(x => x == typeof(IDataDefinition) || x.GetInterfaces().Contains(typeof(IDataDefinition)));
             var fromDataDefinitions = fromType.GetInterfaces().Where(x => x == typeof(IDataDefinition) || x.GetInterfaces().Contains(typeof(IDataDefinition)));
 
             var validDataDefinition = toDataDefinitions.Any(x => x != typeof(IDataDefinition) && fromDataDefinitions.Contains(x));
 
             if (!validDataDefinition)
             {
-                throw new Exception($"{tType} does not define a matching IDataDefinition from {fromType}");
+                throw new Exception($"{toType} does not define a matching IDataDefinition from {fromType}");
             }
 
             var validDataDefinitions = toDataDefinitions.Where(x => fromDataDefinitions.Contains(x));
             var sharedProperties = validDataDefinitions.SelectMany(x => x.GetProperties().Where(y => y.GetGetMethod() != null && y.GetSetMethod() != null)).Distinct();
 
             var fromProperties = fromType.GetProperties().Where(x => sharedProperties.Any(y => y.Name == x.Name)).Where(x => x.GetGetMethod() != null);
-            var qProperties = tType.GetProperties().Where(x => sharedProperties.Any(y => y.Name == x.Name)).Where(x => x.GetSetMethod() != null);
+            var qProperties = toType.GetProperties().Where(x => sharedProperties.Any(y => y.Name == x.Name)).Where(x => x.GetSetMethod() != null);
             var matchingProperties = fromProperties.Where(x => qProperties.Any(y => y.Name == x.Name && y.PropertyType == x.PropertyType));
 
             foreach (var tProperty in matchingProperties)
@@ -106,12 +106,12 @@ namespace Application.TORRALIX.Common
         {
             var compositeDisposable = new CompositeDisposable();
             var fromProperties = from.GetType().GetProperties().Where(x => x.GetCustomAttributes<ReactiveUI.Fody.Helpers.ReactiveAttribute>().Any() && x.GetGetMethod() != null);
-            var data = to?.GetType().GetProperties().Where(x => x.GetCustomAttributes<ReactiveUI.Fody.Helpers.ReactiveAttribute>().Any() && x.GetSetMethod() != null && x.GetGetMethod() != null);
-            var matchingProperties = fromProperties.Where(x => data?.Any(y => y.Name == x.Name && y.PropertyType == x.PropertyType) ?? true);
+            var qProperties = to?.GetType().GetProperties().Where(x => x.GetCustomAttributes<ReactiveUI.Fody.Helpers.ReactiveAttribute>().Any() && x.GetSetMethod() != null && x.GetGetMethod() != null);
+            var matchingProperties = fromProperties.Where(x => qProperties?.Any(y => y.Name == x.Name && y.PropertyType == x.PropertyType) ?? true);
 
             foreach (var tProperty in matchingProperties)
             {
-                var qProperty = data?.Single(x => x.Name == tProperty.Name) ?? null;
+                var qProperty = qProperties?.Single(x => x.Name == tProperty.Name) ?? null;
 
                 if (populateOnBinding)
                 {

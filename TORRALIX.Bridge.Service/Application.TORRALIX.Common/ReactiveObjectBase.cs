@@ -50,9 +50,9 @@ namespace Application.TORRALIX.Common
             foreach (var pi in propInfos)
             {
                 var takesNoParams = pi.PropertyType.GetGenericArguments().All(x => x == typeof(Unit));
-                var handlerAttribute = pi.GetCustomAttributes<HandlerAttribute>().SingleOrDefault()?.MethodName;
+                var handlerName = pi.GetCustomAttributes<HandlerAttribute>().SingleOrDefault()?.MethodName;
 
-                if (string.IsNullOrEmpty(handlerAttribute) && takesNoParams)
+                if (string.IsNullOrEmpty(handlerName) && takesNoParams)
                 {
                     var voidCommand = ReactiveCommand.Create(_voidAction);
                     Disposables.Add(voidCommand);
@@ -60,13 +60,13 @@ namespace Application.TORRALIX.Common
                     continue;
                 }
 
-                if (string.IsNullOrEmpty(handlerAttribute))
+                if (string.IsNullOrEmpty(handlerName))
                 {
                     continue;
                 }
 
                 // Build the methods and exceptable args to fill in the command generics based on the property info generics
-                var maybeMethods = GetType().GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.FlattenHierarchy).Where(x => x.Name.Equals(handlerAttribute));
+                var maybeMethods = GetType().GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.FlattenHierarchy).Where(x => x.Name.Equals(handlerName));
                 var (paramType, returnType) = (pi.PropertyType.GetGenericArguments()[0], pi.PropertyType.GetGenericArguments()[1]);
 
                 // Ensure method returns correct returnType

@@ -17,14 +17,14 @@ namespace Application.TORRALIX.Common
         public static string GetValue<T>(Enum value) where T : StringAttribute
         {
             var type = value.GetType();
-            var memberInfo = Enum.GetName(type, value);
+            var memberName = Enum.GetName(type, value);
 
-            if (string.IsNullOrEmpty(memberInfo))
+            if (string.IsNullOrEmpty(memberName))
             {
                 return null;
             }
 
-            var attribute = type.GetField(memberInfo)?.GetCustomAttributes(false).OfType<T>().SingleOrDefault();
+            var attribute = type.GetField(memberName)?.GetCustomAttributes(false).OfType<T>().SingleOrDefault();
 
             if (attribute == null)
             {
@@ -37,14 +37,14 @@ namespace Application.TORRALIX.Common
         public static bool HasAttribute<T>(Enum value) where T : StringAttribute
         {
             var type = value.GetType();
-            var memberInfo = Enum.GetName(type, value);
+            var memberName = Enum.GetName(type, value);
 
-            if (string.IsNullOrEmpty(memberInfo))
+            if (string.IsNullOrEmpty(memberName))
             {
                 return false;
             }
 
-            var attribute = type.GetField(memberInfo)?.GetCustomAttributes(false).OfType<T>().SingleOrDefault();
+            var attribute = type.GetField(memberName)?.GetCustomAttributes(false).OfType<T>().SingleOrDefault();
 
             return attribute != null;
         }

@@ -13,7 +13,7 @@ public class Index : BaseInteractionPage
 	{
 		__builder.OpenElement(0, "div");
 		__builder.AddAttribute(1, "class", "content-page bg-transparent m-4");
-		int num = 0;
+		int index = 0;
 		using (IEnumerator<ApiCallDescription> enumerator = base.Descriptions.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
@@ -48,12 +48,12 @@ public class Index : BaseInteractionPage
 					__builder.AddAttribute(23, "role", "presentation");
 					__builder.OpenElement(24, "button");
 					__builder.AddAttribute(25, "class", "nav-link active");
-					__builder.AddAttribute(26, "id", "pills-get-tab-" + num);
+					__builder.AddAttribute(26, "id", "pills-get-tab-" + index);
 					__builder.AddAttribute(27, "data-bs-toggle", "pill");
-					__builder.AddAttribute(28, "data-bs-target", "#pills-get-" + num);
+					__builder.AddAttribute(28, "data-bs-target", "#pills-get-" + index);
 					__builder.AddAttribute(29, "type", "button");
 					__builder.AddAttribute(30, "role", "tab");
-					__builder.AddAttribute(31, "aria-controls", "pills-get-" + num);
+					__builder.AddAttribute(31, "aria-controls", "pills-get-" + index);
 					__builder.AddAttribute(32, "aria-selected", "true");
 					__builder.AddContent(33, "GET URL");
 					__builder.CloseElement();
@@ -61,18 +61,18 @@ public class Index : BaseInteractionPage
 				}
 				if (!string.IsNullOrWhiteSpace(item.PostPath))
 				{
-					string text = (string.IsNullOrEmpty(item.GetPath) ? "active" : "");
+					string postTabActive = string.IsNullOrEmpty(item.GetPath) ? "active" : "";
 					__builder.OpenElement(34, "li");
 					__builder.AddAttribute(35, "class", "nav-item");
 					__builder.AddAttribute(36, "role", "presentation");
 					__builder.OpenElement(37, "button");
-					__builder.AddAttribute(38, "class", "nav-link " + text);
-					__builder.AddAttribute(39, "id", "pills-post-tab-" + num);
+					__builder.AddAttribute(38, "class", "nav-link " + postTabActive);
+					__builder.AddAttribute(39, "id", "pills-post-tab-" + index);
 					__builder.AddAttribute(40, "data-bs-toggle", "pill");
-					__builder.AddAttribute(41, "data-bs-target", "#pills-post-" + num);
+					__builder.AddAttribute(41, "data-bs-target", "#pills-post-" + index);
 					__builder.AddAttribute(42, "type", "button");
 					__builder.AddAttribute(43, "role", "tab");
-					__builder.AddAttribute(44, "aria-controls", "pills-post-" + num);
+					__builder.AddAttribute(44, "aria-controls", "pills-post-" + index);
 					__builder.AddAttribute(45, "aria-selected", "false");
 					__builder.AddContent(46, "POST URL");
 					__builder.CloseElement();
@@ -85,12 +85,12 @@ public class Index : BaseInteractionPage
 					__builder.AddAttribute(49, "role", "presentation");
 					__builder.OpenElement(50, "button");
 					__builder.AddAttribute(51, "class", "nav-link");
-					__builder.AddAttribute(52, "id", "pills-prop-tab-" + num);
+					__builder.AddAttribute(52, "id", "pills-prop-tab-" + index);
 					__builder.AddAttribute(53, "data-bs-toggle", "pill");
-					__builder.AddAttribute(54, "data-bs-target", "#pills-prop-" + num);
+					__builder.AddAttribute(54, "data-bs-target", "#pills-prop-" + index);
 					__builder.AddAttribute(55, "type", "button");
 					__builder.AddAttribute(56, "role", "tab");
-					__builder.AddAttribute(57, "aria-controls", "pills-prop-" + num);
+					__builder.AddAttribute(57, "aria-controls", "pills-prop-" + index);
 					__builder.AddAttribute(58, "aria-selected", "false");
 					__builder.AddContent(59, "Properties");
 					__builder.CloseElement();
@@ -103,12 +103,12 @@ public class Index : BaseInteractionPage
 					__builder.AddAttribute(62, "role", "presentation");
 					__builder.OpenElement(63, "button");
 					__builder.AddAttribute(64, "class", "nav-link");
-					__builder.AddAttribute(65, "id", "pills-json-tab-" + num);
+					__builder.AddAttribute(65, "id", "pills-json-tab-" + index);
 					__builder.AddAttribute(66, "data-bs-toggle", "pill");
-					__builder.AddAttribute(67, "data-bs-target", "#pills-json-" + num);
+					__builder.AddAttribute(67, "data-bs-target", "#pills-json-" + index);
 					__builder.AddAttribute(68, "type", "button");
 					__builder.AddAttribute(69, "role", "tab");
-					__builder.AddAttribute(70, "aria-controls", "pills-json-" + num);
+					__builder.AddAttribute(70, "aria-controls", "pills-json-" + index);
 					__builder.AddAttribute(71, "aria-selected", "false");
 					__builder.AddContent(72, "JSON Example");
 					__builder.CloseElement();
@@ -123,9 +123,9 @@ public class Index : BaseInteractionPage
 				{
 					__builder.OpenElement(77, "div");
 					__builder.AddAttribute(78, "class", "tab-pane fade show active ms-2");
-					__builder.AddAttribute(79, "id", "pills-get-" + num);
+					__builder.AddAttribute(79, "id", "pills-get-" + index);
 					__builder.AddAttribute(80, "role", "tabpanel");
-					__builder.AddAttribute(81, "aria-labelledby", "pills-get-tab-" + num);
+					__builder.AddAttribute(81, "aria-labelledby", "pills-get-tab-" + index);
 					__builder.AddAttribute(82, "tabindex", "0");
 					__builder.OpenElement(83, "p");
 					__builder.AddAttribute(84, "class", "mt-3");
@@ -141,12 +141,12 @@ public class Index : BaseInteractionPage
 				}
 				if (!string.IsNullOrEmpty(item.PostPath))
 				{
-					string text2 = (string.IsNullOrEmpty(item.GetPath) ? "show active" : "");
+					string postPaneActive = string.IsNullOrEmpty(item.GetPath) ? "show active" : "";
 					__builder.OpenElement(90, "div");
-					__builder.AddAttribute(91, "class", "tab-pane fade " + text2 + " ms-2");
-					__builder.AddAttribute(92, "id", "pills-post-" + num);
+					__builder.AddAttribute(91, "class", "tab-pane fade " + postPaneActive + " ms-2");
+					__builder.AddAttribute(92, "id", "pills-post-" + index);
 					__builder.AddAttribute(93, "role", "tabpanel");
-					__builder.AddAttribute(94, "aria-labelledby", "pills-post-tab-" + num);
+					__builder.AddAttribute(94, "aria-labelledby", "pills-post-tab-" + index);
 					__builder.AddAttribute(95, "tabindex", "0");
 					__builder.OpenElement(96, "div");
 					__builder.AddAttribute(97, "class", "mt-3");
@@ -161,7 +161,7 @@ public class Index : BaseInteractionPage
 					}
 					if (item.ParameterDescriptions.Any() || !string.IsNullOrEmpty(item.GetPath))
 					{
-						string text3 = item.Name.Replace(" ", string.Empty);
+						string linkId = item.Name.Replace(" ", string.Empty);
 						__builder.OpenElement(102, "p");
 						__builder.AddMarkupContent(103, "\r\n\t\t\t\t\t\t\t\t\t\t\tYou can subscribe to changes on this value using a Webhook.\r\n\t\t\t\t\t\t\t\t\t\t\tSupply your callback URL as follows:<br>\r\n\t\t\t\t\t\t\t\t\t\t\t");
 						__builder.OpenElement(104, "code");
@@ -172,7 +172,7 @@ public class Index : BaseInteractionPage
 						__builder.AddMarkupContent(108, "\r\n\r\n\t\t\t\t\t\t\t\t\t\t\t<br>\r\n\t\t\t\t\t\t\t\t\t\t\t<br>\r\n\t\t\t\t\t\t\t\t\t\t\tFor more information on how to use Bridge Service Webhook change subscriptions see: ");
 						__builder.OpenElement(109, "a");
 						__builder.AddAttribute(110, "href", "/webhooks");
-						__builder.AddAttribute(111, "onclick", "removeClass('" + text3 + "')");
+						__builder.AddAttribute(111, "onclick", "removeClass('" + linkId + "')");
 						__builder.AddContent(112, " Webhook Documentation");
 						__builder.CloseElement();
 						__builder.CloseElement();
@@ -184,9 +184,9 @@ public class Index : BaseInteractionPage
 				{
 					__builder.OpenElement(113, "div");
 					__builder.AddAttribute(114, "class", "tab-pane fade flex-wrap");
-					__builder.AddAttribute(115, "id", "pills-prop-" + num);
+					__builder.AddAttribute(115, "id", "pills-prop-" + index);
 					__builder.AddAttribute(116, "role", "tabpanel");
-					__builder.AddAttribute(117, "aria-labelledby", "pills-prop-tab-" + num);
+					__builder.AddAttribute(117, "aria-labelledby", "pills-prop-tab-" + index);
 					__builder.AddAttribute(118, "tabindex", "0");
 					__builder.OpenElement(119, "table");
 					__builder.AddAttribute(120, "class", "table table-dark table-responsive table-hover m-3");
@@ -230,9 +230,9 @@ public class Index : BaseInteractionPage
 				{
 					__builder.OpenElement(138, "div");
 					__builder.AddAttribute(139, "class", "tab-pane fade ms-2");
-					__builder.AddAttribute(140, "id", "pills-json-" + num);
+					__builder.AddAttribute(140, "id", "pills-json-" + index);
 					__builder.AddAttribute(141, "role", "tabpanel");
-					__builder.AddAttribute(142, "aria-labelledby", "pills-json-tab-" + num);
+					__builder.AddAttribute(142, "aria-labelledby", "pills-json-tab-" + index);
 					__builder.AddAttribute(143, "tabindex", "0");
 					__builder.OpenElement(144, "p");
 					__builder.AddAttribute(145, "class", "mt-3");
@@ -243,7 +243,7 @@ public class Index : BaseInteractionPage
 				__builder.CloseElement();
 				__builder.CloseElement();
 				__builder.CloseElement();
-				num++;
+				index++;
 			}
 		}
 		__builder.CloseElement();

@@ -12,7 +12,7 @@ public partial class Webhooks : IDisposable
   private IWebhookService WebhookService { get; set; }
 
   [ Inject ]
-  private IJSRuntime iJSRuntime { get; set; }
+  private IJSRuntime JSRuntime { get; set; }
 
   public void DeleteWebhook( Webhook webhook )
   {
@@ -25,6 +25,6 @@ public partial class Webhooks : IDisposable
 
   public void Dispose()
   {
-    iJSRuntime.InvokeVoidAsync( "onleavepage" );
+    JSRuntime.InvokeVoidAsync( "onleavepage" );
   }
 }

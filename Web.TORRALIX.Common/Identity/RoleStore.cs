@@ -72,14 +72,14 @@ public class RoleStore<TRole> : IRoleClaimStore<TRole> where TRole : Role {
         return results;
     }
 
-    public Task<string> GetRoleIdAsync(TRole role, CancellationToken c = default) {
+    public Task<string> GetRoleIdAsync(TRole role, CancellationToken cancellationToken = default) {
         if (role == null) {
             throw new ArgumentNullException(nameof(role));
         }
         return Task.FromResult(role.Id.ToString().ToLowerInvariant());
     }
 
-    public Task<string> GetRoleNameAsync(TRole role, CancellationToken c = default) {
+    public Task<string> GetRoleNameAsync(TRole role, CancellationToken cancellationToken = default) {
         if (role == null) {
             throw new ArgumentNullException(nameof(role));
         }
@@ -97,7 +97,7 @@ public class RoleStore<TRole> : IRoleClaimStore<TRole> where TRole : Role {
         await UpdateAsync(role, cancellationToken);
     }
 
-    public Task<string> GetNormalizedRoleNameAsync(TRole role, CancellationToken c = default) {
+    public Task<string> GetNormalizedRoleNameAsync(TRole role, CancellationToken cancellationToken = default) {
         if (role == null) {
             throw new ArgumentNullException(nameof(role));
         }
@@ -145,8 +145,8 @@ public class RoleStore<TRole> : IRoleClaimStore<TRole> where TRole : Role {
         if (role == null) {
             throw new ArgumentNullException(nameof(role));
         }
-        TRole? u = await FindByIdAsync(role.Id, cancellationToken);
-        IList<Claim> claims = (u as Role)?.Claims.Select(e => new Claim(e.ClaimType!, e.ClaimValue!)).ToList() ?? [];
+        TRole? storedRole = await FindByIdAsync(role.Id, cancellationToken);
+        IList<Claim> claims = (storedRole as Role)?.Claims.Select(e => new Claim(e.ClaimType!, e.ClaimValue!)).ToList() ?? [];
         return claims;
     }
 

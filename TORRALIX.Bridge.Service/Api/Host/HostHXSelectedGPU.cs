@@ -28,11 +28,11 @@ public sealed class HostHXSelectedGPU(
 
     protected override void Invoke( ServiceResponse serviceResponse )
     {
-        var trimmedGpu = HXSelectedGPU?.ToUpperInvariant();
-        var hasValue = !String.IsNullOrEmpty( trimmedGpu );
+        var upperCaseGpu = HXSelectedGPU?.ToUpperInvariant();
+        var hasValue = !String.IsNullOrEmpty( upperCaseGpu );
         IEnumerable<String> currentGPUs = m_proxyHXTestService.GPUList?.Select( x => x.ToUpperInvariant() );
 
-        if ( hasValue && currentGPUs != null && currentGPUs.Contains( trimmedGpu ) )
+        if ( hasValue && currentGPUs != null && currentGPUs.Contains( upperCaseGpu ) )
         {
             Subject.SelectedGPU = HXSelectedGPU!;
             serviceResponse.SetContent( Subject.SelectedGPU );

@@ -104,15 +104,13 @@ namespace Application.TORRALIX.Bridge.Common.Data
 
             IEnumerable<X509Certificate2> matching = x509Store.Certificates
                                                                .Where(x => x.Extensions
-                                                                             .Where(ax => ax is X509EnhancedKeyUsageExtension)
-                                                                             .Select(by => (X509EnhancedKeyUsageExtension)by)
+                                                                             .Where(extension => extension is X509EnhancedKeyUsageExtension)
+                                                                             .Select(extension => (X509EnhancedKeyUsageExtension)extension)
                                                                              .Any(y =>
                                                                                   {
-                                                                                      foreach (var oid_enum in y.EnhancedKeyUsages)
+                                                                                      foreach (var usage in y.EnhancedKeyUsages)
                                                                                       {
-                                                                                          var current = oid_enum.Value == "1.3.6.1.5.5.7.3.1";
-
-                                                                                          if (current)
+                                                                                          if (usage.Value == "1.3.6.1.5.5.7.3.1")
                                                                                           {
                                                                                               return true;
                                                                                           }

@@ -54,7 +54,7 @@ internal sealed class WebSocketService : BaseInteractionService, IWebSocketServi
                     await JsonSerializer.SerializeAsync(dataStream, changeValue);
                     dataStream.Position = 0;
                     byte[] data = dataStream.ToArray();
-                    foreach (KeyValuePair<Guid, WebSocketConnection> entry in m_connections.Where(by => by.Value.IsValid)) {
+                    foreach (KeyValuePair<Guid, WebSocketConnection> entry in m_connections.Where(e => e.Value.IsValid)) {
                         await entry.Value.InvokeAsync(data);
                     }
                 } catch {

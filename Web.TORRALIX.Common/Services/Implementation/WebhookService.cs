@@ -116,17 +116,17 @@ internal sealed class WebhookService :
 	public bool Unsubscribe(Webhook webhook)
 	//******************************************
 	{
-		bool flag = false;
+		bool removed = false;
 		if (webhook != null)
 		{
 			ObjectId id = webhook.Id;
 			if (m_webhooks.Remove(webhook.Id.ToString(), out webhook))
 			{
 				webhook.Dispose();
-				flag = m_webhookCollection.Delete(id);
+				removed = m_webhookCollection.Delete(id);
 			}
 		}
-		return flag;
+		return removed;
 	}
 
 
@@ -172,12 +172,12 @@ internal sealed class WebhookService :
 	private bool AddWebhook(Webhook webhook)
 	//******************************************
 	{
-		bool flag = m_webhooks.TryAdd(webhook.Id.ToString(), webhook);
-		if (flag)
+		bool added = m_webhooks.TryAdd(webhook.Id.ToString(), webhook);
+		if (added)
 		{
 			m_webhookCollection.Insert(webhook);
 		}
-		return flag;
+		return added;
 	}
 
 
