@@ -87,7 +87,7 @@ namespace Application.TORRALIX.Bridge.Service.Pages;
                                             builder.CloseElement();
 
                                             builder.OpenElement(38, "td");
-                                            builder.AddContent(39, (object)apiKey.Id);
+                                            builder.AddContent(39, apiKey.Id);
                                             builder.CloseElement();
 
                                             builder.OpenElement(40, "td");

@@ -109,7 +109,7 @@ public class Log : ComponentBase, IDisposable
                                 {
                                     alert.OpenElement(41, "span");
                                     alert.AddAttribute(42, "Style", "opacity: 0.6;");
-                                    alert.AddContent(43, (object)message.Timestamp);
+                                    alert.AddContent(43, message.Timestamp);
                                     alert.CloseElement();
                                     alert.AddContent(44, " ");
                                     alert.AddContent(45, message.ToString());

@@ -38,9 +38,9 @@ public class Login : ComponentBase
         builder.AddAttribute(sequence + 3, "ChildContent", (RenderFragment)(row =>
         {
             row.OpenComponent<RadzenColumn>(0);
-            row.AddComponentParameter(1, "SizeLG", (int?)4);
-            row.AddComponentParameter(2, "SizeMD", (int?)4);
-            row.AddComponentParameter(3, "SizeSM", (int?)8);
+            row.AddComponentParameter(1, "SizeLG", 4);
+            row.AddComponentParameter(2, "SizeMD", 4);
+            row.AddComponentParameter(3, "SizeSM", 8);
             row.AddAttribute(4, "ChildContent", (RenderFragment)(column =>
             {
                 column.OpenComponent<RadzenStack>(0);
@@ -115,7 +115,7 @@ public class Login : ComponentBase
             row.AddComponentParameter(1, "ButtonType", ButtonType.Submit);
             row.AddComponentParameter(2, "Size", ButtonSize.Large);
             row.AddComponentParameter(3, "Text", "Submit");
-            row.AddComponentParameter(4, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(SetAdminPasswordAsync)));
+            row.AddComponentParameter(4, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, SetAdminPasswordAsync));
             row.AddComponentParameter(5, "Disabled", !PasswordsMatch);
             row.AddComponentParameter(6, "class", "bg-secondary");
             row.CloseComponent();

@@ -146,7 +146,7 @@ public class RoleStore<TRole> : IRoleClaimStore<TRole> where TRole : Role {
             throw new ArgumentNullException(nameof(role));
         }
         TRole? storedRole = await FindByIdAsync(role.Id, cancellationToken);
-        IList<Claim> claims = (storedRole as Role)?.Claims.Select(e => new Claim(e.ClaimType!, e.ClaimValue!)).ToList() ?? [];
+        IList<Claim> claims = storedRole?.Claims.Select(e => new Claim(e.ClaimType!, e.ClaimValue!)).ToList() ?? [];
         return claims;
     }
 
@@ -161,7 +161,7 @@ public class RoleStore<TRole> : IRoleClaimStore<TRole> where TRole : Role {
             ClaimType = claim.Type,
             ClaimValue = claim.Value
         };
-        (role as Role)?.Claims.Add(identityClaim);
+        role.Claims.Add(identityClaim);
         await UpdateAsync(role, cancellationToken);
     }
 

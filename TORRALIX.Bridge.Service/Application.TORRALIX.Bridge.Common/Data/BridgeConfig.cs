@@ -63,7 +63,7 @@ public class BridgeLaunchConfig : IConnectionData, IDataDefinition, IBridgeData
 
     [JsonPropertyName("reflect")]
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
-    public bool? Reflect => ReflectionMode == EReflectionMode.NORMAL ? true : (bool?)null;
+    public bool? Reflect => ReflectionMode == EReflectionMode.NORMAL ? true : null;
 
     [JsonPropertyName("receiveonly")]
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingDefault)]

@@ -116,7 +116,7 @@ internal sealed class WebSocketService : BaseInteractionService, IWebSocketServi
     private static readonly RecyclableMemoryStreamManager streamManager = new();
 
     private static IToken? GetApiKey (HttpContext context, ITokenValidationService tokenService) {
-        if (context.Request.Headers.TryGetValue("x-api-key", out var apiKey) && tokenService.TryValidateToken((string?)apiKey, out IToken? token)) {
+        if (context.Request.Headers.TryGetValue("x-api-key", out var apiKey) && tokenService.TryValidateToken(apiKey, out IToken? token)) {
             return token;
         }
         return null;
