@@ -17,9 +17,7 @@ namespace Application.TORRALIX.Common
                 return input;
             }
 
-            var trimEnd = input[..^suffix.Length];
-
-            return trimEnd;
+            return input[..^suffix.Length];
         }
 
         public static IDisposable AddToDisposables(this IDisposable disposable, ICompositDisposable compositDisposable)

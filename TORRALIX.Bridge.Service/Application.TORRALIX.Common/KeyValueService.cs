@@ -34,25 +34,18 @@ namespace Application.TORRALIX.Common
         public IDisposable Subscribe(string key, Action<object> action)
         {
             var reactiveValue = GetValue(key);
-            var subscription = reactiveValue.WhenAnyValue(x => x.Value).Subscribe(action);
-
-            return subscription;
+            return reactiveValue.WhenAnyValue(x => x.Value).Subscribe(action);
         }
 
         public IDisposable Subscribe<T>(string key, Action<T> action)
         {
             var reactiveValue = GetValue(key);
-            var subscription = reactiveValue.WhenAnyValue(x => x.Value).Where(x => x != null && typeof(T).IsAssignableFrom(x.GetType())).Select(x => (T)x).Subscribe(action);
-
-            return subscription;
+            return reactiveValue.WhenAnyValue(x => x.Value).Where(x => x != null && typeof(T).IsAssignableFrom(x.GetType())).Select(x => (T)x).Subscribe(action);
         }
 
         private ReactiveValue GetValue(string key)
         {
-            var newReactiveValue = new ReactiveValue();
-            var reactiveValue = m_keyValuePairs.GetOrAdd(key, newReactiveValue);
-
-            return reactiveValue;
+            return m_keyValuePairs.GetOrAdd(key, new ReactiveValue());
         }
 
         private sealed class ReactiveValue : ReactiveObjectBase

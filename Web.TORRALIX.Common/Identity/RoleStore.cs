@@ -26,14 +26,13 @@ public class RoleStore<TRole> : IRoleClaimStore<TRole> where TRole : Role {
     /// <param name="cancellationToken">The <see cref="CancellationToken"/> used to propagate notifications that the operation should be canceled.</param>
     /// <returns>A <see cref="Task{TResult}"/> that represents the <see cref="IdentityResult"/> of the asynchronous query.</returns>
     public async Task<IdentityResult> CreateAsync(TRole role, CancellationToken cancellationToken = default) {
-        IdentityResult results = await Task.Run(() => {
+        return await Task.Run(() => {
             if (role == null) {
                 throw new ArgumentNullException(nameof(role));
             }
             m_collection.Insert(role);
             return IdentityResult.Success;
         }, cancellationToken);
-        return results;
     }
 
     /// <summary>Updates a role in a store as an asynchronous operation.</summary>
@@ -41,7 +40,7 @@ public class RoleStore<TRole> : IRoleClaimStore<TRole> where TRole : Role {
     /// <param name="cancellationToken">The <see cref="CancellationToken"/> used to propagate notifications that the operation should be canceled.</param>
     /// <returns>A <see cref="Task{TResult}"/> that represents the <see cref="IdentityResult"/> of the asynchronous query.</returns>
     public async Task<IdentityResult> UpdateAsync(TRole role, CancellationToken cancellationToken = default) {
-        IdentityResult results = await Task.Run(() => {
+        return await Task.Run(() => {
             if (role == null) {
                 throw new ArgumentNullException(nameof(role));
             }
@@ -51,7 +50,6 @@ public class RoleStore<TRole> : IRoleClaimStore<TRole> where TRole : Role {
             }
             return IdentityResult.Success;
         }, cancellationToken);
-        return results;
     }
 
     /// <summary>Deletes a role from the store as an asynchronous operation.</summary>
@@ -59,7 +57,7 @@ public class RoleStore<TRole> : IRoleClaimStore<TRole> where TRole : Role {
     /// <param name="cancellationToken">The <see cref="CancellationToken"/> used to propagate notifications that the operation should be canceled.</param>
     /// <returns>A <see cref="Task{TResult}"/> that represents the <see cref="IdentityResult"/> of the asynchronous query.</returns>
     public async Task<IdentityResult> DeleteAsync(TRole role, CancellationToken cancellationToken = default) {
-        IdentityResult results = await Task.Run(() => {
+        return await Task.Run(() => {
             if (role == null) {
                 throw new ArgumentNullException(nameof(role));
             }
@@ -69,7 +67,6 @@ public class RoleStore<TRole> : IRoleClaimStore<TRole> where TRole : Role {
             }
             return IdentityResult.Success;
         }, cancellationToken);
-        return results;
     }
 
     public Task<string> GetRoleIdAsync(TRole role, CancellationToken cancellationToken = default) {
@@ -116,29 +113,26 @@ public class RoleStore<TRole> : IRoleClaimStore<TRole> where TRole : Role {
     }
 
     public async Task<TRole?> FindByIdAsync(string roleId, CancellationToken cancellationToken = default) {
-        TRole? role = await Task.Run(() => {
+        return await Task.Run(() => {
             bool successfulParse = Guid.TryParse(roleId, out Guid id);
             if (!successfulParse) { return null; }
             return m_collection.Find(x => x.Id == id).FirstOrDefault();
         }, cancellationToken);
-        return role;
     }
 
     public async Task<TRole?> FindByIdAsync(Guid roleId, CancellationToken cancellationToken = default) {
-        TRole? role = await Task.Run(() => {
+        return await Task.Run(() => {
             return m_collection.Find(x => x.Id == roleId).FirstOrDefault();
         }, cancellationToken);
-        return role;
     }
 
     public async Task<TRole?> FindByNameAsync(string normalizedName, CancellationToken cancellationToken = default) {
-        TRole? role = await Task.Run(() => {
+        return await Task.Run(() => {
             if (string.IsNullOrWhiteSpace(normalizedName)) {
                 throw new ArgumentNullException(nameof(normalizedName));
             }
             return m_collection.Find(x => x.NormalizedName == normalizedName).FirstOrDefault();
         }, cancellationToken);
-        return role;
     }
 
     public async Task<IList<Claim>> GetClaimsAsync(TRole role, CancellationToken cancellationToken = default) {
@@ -146,8 +140,7 @@ public class RoleStore<TRole> : IRoleClaimStore<TRole> where TRole : Role {
             throw new ArgumentNullException(nameof(role));
         }
         TRole? storedRole = await FindByIdAsync(role.Id, cancellationToken);
-        IList<Claim> claims = storedRole?.Claims.Select(e => new Claim(e.ClaimType!, e.ClaimValue!)).ToList() ?? [];
-        return claims;
+        return storedRole?.Claims.Select(e => new Claim(e.ClaimType!, e.ClaimValue!)).ToList() ?? [];
     }
 
     public async Task AddClaimAsync(TRole role, Claim claim, CancellationToken cancellationToken = default) {
