@@ -24,6 +24,7 @@ using Web.TORRALIX.Common;
 using Web.TORRALIX.Common.API;
 using Web.TORRALIX.Common.Data;
 using Web.TORRALIX.Common.Extensions;
+using Web.TORRALIX.Common.Identity;
 using Web.TORRALIX.Common.Services;
 
 namespace Application.TORRALIX.Bridge.Service
@@ -319,7 +320,7 @@ public class App : Microsoft.AspNetCore.Components.ComponentBase
         builder.OpenComponent<Microsoft.AspNetCore.Components.Authorization.CascadingAuthenticationState>(0);
         builder.AddAttribute(1, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((builder2) => {
             builder2.OpenComponent<Microsoft.AspNetCore.Components.Authorization.AuthorizeView>(2);
-            builder2.AddComponentParameter(3, "Policy", "user_policy");
+            builder2.AddComponentParameter(3, "Policy", Policies.IsValidUser);
             builder2.AddAttribute(4, "Authorized", (Microsoft.AspNetCore.Components.RenderFragment<Microsoft.AspNetCore.Components.Authorization.AuthenticationState>)((context) => (builder3) => {
                 builder3.OpenComponent<Microsoft.AspNetCore.Components.Routing.Router>(5);
                 builder3.AddComponentParameter(6, "AppAssembly", typeof(App).Assembly);

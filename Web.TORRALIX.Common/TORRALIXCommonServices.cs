@@ -28,11 +28,11 @@ public static class TORRALIXCommonServices
 			IdentityBuilder identityBuilder = applicationBuilder.Services.AddIdentity<User, Role>();
 			identityBuilder.AddRoleStore<RoleStore<Role>>().AddUserStore<UserStore<User, Role>>().AddUserManager<UserManager<User>>().AddRoleManager<RoleManager<Role>>().AddDefaultTokenProviders();
 			applicationBuilder.Services.AddAuthorization(delegate (AuthorizationOptions config) {
-				config.AddPolicy("user_policy", delegate (AuthorizationPolicyBuilder policy) {
-					policy.AddRequirements(new IAuthorizationRequirement[1] { new HasRoleRequirement("user") });
+				config.AddPolicy(Policies.IsValidUser, delegate (AuthorizationPolicyBuilder policy) {
+					policy.AddRequirements(new HasRoleRequirement(Roles.USER_ROLE));
 				});
-				config.AddPolicy("user_policy", delegate (AuthorizationPolicyBuilder policy) {
-					policy.AddRequirements(new IAuthorizationRequirement[1] { new HasRoleRequirement("admin") });
+				config.AddPolicy(Policies.IsValidUser, delegate (AuthorizationPolicyBuilder policy) {
+					policy.AddRequirements(new HasRoleRequirement(Roles.ADMIN_ROLE));
 				});
 			});
 			applicationBuilder.Services.AddTransient<IAuthorizationHandler, HasRoleHandler>();

@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Components.UI.Controls;
 using Microsoft.Extensions.Logging;
+using Web.TORRALIX.Common.Logging;
 
 namespace Application.TORRALIX.Common
 {
@@ -20,7 +21,7 @@ namespace Application.TORRALIX.Common
         public TORRALIXLauncherService(ILogger<TORRALIXLauncherService> logger, string processName, params string[] args)
             : base(processName, logger, args)
         {
-            m_eventId = new EventId(1, ProcessName);
+            m_eventId = new EventId((int)LogType.Process, ProcessName);
 
             this.WhenAnyValue(x => x.ProcessState).Subscribe(x =>
              {

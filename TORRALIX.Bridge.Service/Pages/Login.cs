@@ -185,7 +185,7 @@ public class Login : ComponentBase
             return;
         }
 
-        result = await RoleManager.CreateAsync(new Role(username, true));
+        result = await RoleManager.CreateAsync(new Role(Roles.ADMIN_ROLE, true));
         error = result.Errors.FirstOrDefault();
 
         if (error != null)
@@ -195,7 +195,7 @@ public class Login : ComponentBase
             return;
         }
 
-        result = await UserManager.AddToRoleAsync(user, username);
+        result = await UserManager.AddToRoleAsync(user, Roles.ADMIN_ROLE);
         error = result.Errors.FirstOrDefault();
 
         if (error != null)
