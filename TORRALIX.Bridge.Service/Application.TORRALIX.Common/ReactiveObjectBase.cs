@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 namespace Application.TORRALIX.Common
 {
     /// <summary>
-    /// Use for Blazor components that need to use R*UI.
+    /// Use for Blazor components that need to use ReactiveUI.
     /// </summary>
     public abstract class ReactiveObjectBase : ReactiveObject, ICompositDisposable
     {
@@ -66,7 +66,7 @@ namespace Application.TORRALIX.Common
                 }
 
                 // Build the methods and exceptable args to fill in the command generics based on the property info generics
-                var maybeMethods = GetType().GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.FlattenHierarchy).Where(x => x.Name.Equals(handlerName));
+                var maybeMethods = GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy).Where(x => x.Name.Equals(handlerName));
                 var (paramType, returnType) = (pi.PropertyType.GetGenericArguments()[0], pi.PropertyType.GetGenericArguments()[1]);
 
                 // Ensure method returns correct returnType
