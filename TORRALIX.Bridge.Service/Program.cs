@@ -210,9 +210,9 @@ public class Program
         await app.StopAsync();
     }
 
-    private static Common.Data.BridgeSettings GetConfig()
+    private static BridgeSettings GetConfig()
     {
-        var bridgeSettings = new Common.Data.BridgeSettings();
+        var bridgeSettings = new BridgeSettings();
 
         using var sw = new SettingsWrapper(null, bridgeSettings);
         return bridgeSettings;

@@ -9,7 +9,7 @@ namespace Application.TORRALIX.Bridge.Service.Api.Local;
 [ Post( "local/groups" ) ]
 [ DisplayName( "Local Groups" ) ]
 [ Description( "Get or set the local groups to share. Will always return the current local groups." ) ]
-public sealed class LocalGroups( Application.TORRALIX.Bridge.Common.ViewModels.LocalViewModel subject )
+public sealed class LocalGroups( LocalViewModel subject )
   : BaseEndpoint< LocalViewModel >( subject , x => nameof( x.GroupNames ) )
 {
   [ DisplayName( "Groups" ) ]
