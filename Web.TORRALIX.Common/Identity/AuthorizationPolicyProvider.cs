@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Options;
 
@@ -6,20 +7,19 @@ namespace Web.TORRALIX.Common.Identity;
 /// <summary>Overridden IPolicyProvider that can provide custom implementation of the IAuthorizationPolicyProvider.</summary>
 public class AuthorizationPolicyProvider : DefaultAuthorizationPolicyProvider {
 
-    private readonly AuthorizationOptions m_options;
+    // The policies made here: requests may ask for them and add to them at once.
+    private readonly ConcurrentDictionary<string, AuthorizationPolicy> m_policies = new(StringComparer.OrdinalIgnoreCase);
 
     public AuthorizationPolicyProvider (IOptions<AuthorizationOptions> options) : base(options) {
-        m_options = options.Value;
     }
 
     public override async Task<AuthorizationPolicy?> GetPolicyAsync (string policyName) {
         AuthorizationPolicy? policy = await base.GetPolicyAsync(policyName);
         if (policy == null) {
             // Policy not found, add it
-            policy = new AuthorizationPolicyBuilder()
-                .AddRequirements([new HasRoleRequirement(policyName)])
-                .Build();
-            m_options.AddPolicy(policyName, policy);
+            policy = m_policies.GetOrAdd(policyName, name => new AuthorizationPolicyBuilder()
+                .AddRequirements([new HasRoleRequirement(name)])
+                .Build());
         }
         return policy;
     }
