@@ -13,7 +13,7 @@ public sealed class LogSink : ILogger {
     // Thread-safe singleton using Lazy<T>
     private static readonly Lazy<LogSink> lazy = new(() => new LogSink());
 
-    // Concurrent dictionary keyed by event name
+    // Concurrent dictionary keyed by facility, the part of the event name before its colon
     private static readonly ConcurrentDictionary<string, object?> _facilities = new();
 
     public readonly ObservableProperty<LogEntry> LogEntries = new();
@@ -40,7 +40,7 @@ public sealed class LogSink : ILogger {
     /// </summary>
     public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception? exception, Func<TState, Exception?, string> formatter) {
         if (!string.IsNullOrEmpty(eventId.Name)) {
-            _facilities.TryAdd(eventId.Name, null);
+            _facilities.TryAdd(eventId.Name.Split(':')[0].Trim(), null);
         }
         LogEntry logEntry = new(state?.ToString()!, eventId, logLevel, exception);
         LogEntries.Notify(logEntry);

@@ -103,5 +103,12 @@ public class WebCommonTests
         var entry = Assert.Single(entries);
         Assert.Equal(LogLevel.Warning, entry.LogLevel);
         Assert.Equal("Test", entry.Facility);
+        Assert.Contains("Test", LogSink._Facilities);
+        Assert.DoesNotContain("Test:Entry", LogSink._Facilities);
+
+        // The service's own sink keeps its facilities the same way.
+        Application.TORRALIX.Bridge.Common.Data.LogSink._Instance.LogWarning(new EventId(0, "Bridge : Status"), "test entry");
+        Assert.Contains("Bridge", Application.TORRALIX.Bridge.Common.Data.LogSink._Facilities);
+        Assert.DoesNotContain("Bridge : Status", Application.TORRALIX.Bridge.Common.Data.LogSink._Facilities);
     }
 }

@@ -42,7 +42,7 @@ public sealed class LogSink : ILogger
     public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception? exception, Func<TState, Exception?, string>? formatter)
     {
         if (!string.IsNullOrEmpty(eventId.Name))
-            _facilities.TryAdd(eventId.Name, null);
+            _facilities.TryAdd(eventId.Name.Split(':')[0].Trim(), null);
 
         var entry = new LogEntry(state?.ToString(), eventId, logLevel, exception);
         LogEntries.Notify(entry);
