@@ -185,11 +185,13 @@ public class Login : ComponentBase
             return;
         }
 
-        result = await RoleManager.CreateAsync(new Role(Roles.ADMIN_ROLE, true));
+        var role = new Role(Roles.ADMIN_ROLE, true);
+        result = await RoleManager.CreateAsync(role);
         error = result.Errors.FirstOrDefault();
 
         if (error != null)
         {
+            await UserManager.DeleteAsync(user);
             Error = true;
             ErrorText = error.Description;
             return;
@@ -200,6 +202,8 @@ public class Login : ComponentBase
 
         if (error != null)
         {
+            await UserManager.DeleteAsync(user);
+            await RoleManager.DeleteAsync(role);
             Error = true;
             ErrorText = error.Description;
             return;

@@ -152,12 +152,23 @@ public class WebUiTests
                 using var scope = identity.Services.CreateScope();
                 using var context = new BunitContext();
                 context.AddAuthorization();
-                context.Services.AddSingleton(scope.ServiceProvider.GetRequiredService<UserManager<User>>());
-                context.Services.AddSingleton(scope.ServiceProvider.GetRequiredService<RoleManager<Role>>());
+                var users = scope.ServiceProvider.GetRequiredService<UserManager<User>>();
+                var roles = scope.ServiceProvider.GetRequiredService<RoleManager<Role>>();
+                context.Services.AddSingleton(users);
+                context.Services.AddSingleton(roles);
                 var login = context.Render<Login>();
 
                 SetAdminPassword(login, "weak");
                 login.WaitForAssertion(() => Assert.Contains("Passwords must be at least 6 characters.", login.Markup));
+
+                // Where the admin role can't be made, the admin made before it is taken back, so that a retry can succeed.
+                var leftRole = new Role("admin", true);
+                await roles.CreateAsync(leftRole);
+                SetAdminPassword(login, password);
+                login.WaitForAssertion(() => Assert.Contains("Role name 'admin' is already taken.", login.Markup));
+                Assert.Null(await users.FindByNameAsync("admin"));
+                await roles.DeleteAsync(leftRole);
+
                 SetAdminPassword(login, password);
                 login.WaitForAssertion(() => Assert.Contains("action=\"/LoginInternal\"", login.Markup));
             }
