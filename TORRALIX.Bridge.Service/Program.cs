@@ -272,7 +272,7 @@ public class Program
             {
                 return services =>
                 {
-                    var objectId = new ObjectId(key);
+                    var objectId = key.Length == 24 && key.All(Uri.IsHexDigit) ? new ObjectId(key) : ObjectId.Empty;
                     var tokenService = services.GetRequiredService<ITokenValidationService>();
                     var token = tokenService.Tokens.FirstOrDefault(x => x.Id == objectId);
                     if (token is not null)

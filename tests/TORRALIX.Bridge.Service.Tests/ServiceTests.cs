@@ -148,6 +148,7 @@ public class ServiceTests
         await service.RunCommandAsync("removekey", id + "\n");
         Assert.DoesNotContain(id, await service.RunCommandAsync("listkeys"));
         Assert.Contains($"No key with ID: {id} exists.", await service.RunCommandAsync("removekey", id + "\n"));
+        Assert.Contains("No key with ID: not-a-key exists.", await service.RunCommandAsync("removekey", "not-a-key\n"));
     }
 
     [Fact]
