@@ -24,6 +24,8 @@ public class BridgeRuntimeTests
 
     private static int BridgeProcesses() => Process.GetProcessesByName(BridgeViewModel.BRIDGE_PROCESS_NAME).Length;
 
+    private static int Pipes() => new DirectoryInfo("/proc/self/fd").GetFileSystemInfos().Count(x => x.LinkTarget?.StartsWith("pipe:") == true);
+
     [Fact]
     public async Task Join_StartsAndStopsTheBridgeOnItsModel()
     {
@@ -53,6 +55,12 @@ public class BridgeRuntimeTests
         Assert.Equal((false, false, "Join stopped."), (join.IsRunning, join.IsShuttingDown, join.StatusMessage));
         Assert.Equal((false, RuntimeMode.None), (runtime.IsRunning, runtime.RuntimeMode));
         Assert.Equal(before, BridgeProcesses());
+
+        // Run again, the bridge's previous process lets go of its output pipes.
+        var pipes = Pipes();
+        await join.StartCommand.Execute();
+        await join.StartCommand.Execute();
+        Assert.Equal(pipes, Pipes());
     }
 
     [Fact]
