@@ -7,12 +7,18 @@ namespace Application.TORRALIX.Bridge.Common.Data;
 
 public sealed class ObservableConcurrentQueue<T> : ConcurrentQueue<T>, INotifyCollectionChanged
 {
+    private readonly object m_enqueueLock = new();
+
     public event NotifyCollectionChangedEventHandler? CollectionChanged;
 
     public void EnqueueAndNotify(T item)
     {
-        Enqueue(item);
-        var args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, Count - 1);
+        NotifyCollectionChangedEventArgs args;
+        lock (m_enqueueLock)
+        {
+            Enqueue(item);
+            args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, Count - 1);
+        }
 
         if (System.Windows.Application.Current?.Dispatcher is Dispatcher dispatcher)
         {
