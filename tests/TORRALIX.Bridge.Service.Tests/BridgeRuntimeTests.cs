@@ -24,7 +24,7 @@ public class BridgeRuntimeTests
 
     private static int BridgeProcesses() => Process.GetProcessesByName(BridgeViewModel.BRIDGE_PROCESS_NAME).Length;
 
-    private static int Pipes() => new DirectoryInfo("/proc/self/fd").GetFileSystemInfos().Count(x => x.LinkTarget?.StartsWith("pipe:") == true);
+    private static IEnumerable<string?> Pipes(int processId) => new DirectoryInfo($"/proc/{processId}/fd").GetFileSystemInfos().Select(x => x.LinkTarget).Where(x => x?.StartsWith("pipe:") == true);
 
     [Fact]
     public async Task Join_StartsAndStopsTheBridgeOnItsModel()
@@ -38,6 +38,7 @@ public class BridgeRuntimeTests
         using var local = new LocalViewModel(settings, NullLogger<LocalViewModel>.Instance);
         using var runtime = new RuntimeInformationService(host, join, local);
         var before = BridgeProcesses();
+        var pipes = Pipes(Environment.ProcessId).ToList();
         Assert.True(join.CanExecuteStartCommand);
         Assert.Equal((false, RuntimeMode.None), (runtime.IsRunning, runtime.RuntimeMode));
 
@@ -49,6 +50,7 @@ public class BridgeRuntimeTests
         Assert.Equal(("10.0.0.2", 6000, "Studio B", true), ((string)bridge["address"]!, (int)bridge["port"]!, (string)bridge["id"]!, (bool)bridge["join"]!));
         await Until(() => join.StatusMessage == "Join running: join \"Studio B\" on 10.0.0.2:6000, groups public -> public, codec none", join.StatusMessage);
         Assert.Equal(before + 1, BridgeProcesses());
+        var bridgePipes = Pipes(Environment.ProcessId).Except(pipes).Intersect(Process.GetProcessesByName(BridgeViewModel.BRIDGE_PROCESS_NAME).SelectMany(x => Pipes(x.Id))).ToList();
 
         await join.StartCommand.Execute();
 
@@ -57,10 +59,9 @@ public class BridgeRuntimeTests
         Assert.Equal(before, BridgeProcesses());
 
         // Run again, the bridge's previous process lets go of its output pipes.
-        var pipes = Pipes();
         await join.StartCommand.Execute();
         await join.StartCommand.Execute();
-        Assert.Equal(pipes, Pipes());
+        Assert.Empty(Pipes(Environment.ProcessId).Intersect(bridgePipes));
     }
 
     [Fact]
